@@ -33,9 +33,10 @@ public class Ray_manger : MonoBehaviour
     void Update()
     {
         uint temp_tail = queue_tail;
+        uint temp_head = queue_head;
         // Head is copied first, so records added by the network thread during this loop wait until
         // next frame.
-        for(uint temp_head = queue_head, ii=temp_tail;ii<temp_head;ii++){
+        for(uint ii=temp_tail;ii<temp_head;ii++){
             uint idx = ii % buffer_size;
             ison_t info = queue_buffer[idx];
             int camera = info.camera;
@@ -109,6 +110,6 @@ public class Ray_manger : MonoBehaviour
         }
         
         // Everything up to the copied head counts as consumed, including skipped records.
-        queue_tail = queue_head;
+        queue_tail = temp_head;
     }
 }
