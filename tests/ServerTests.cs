@@ -56,6 +56,7 @@ public class ServerTests : IClassFixture<ServerScene>
         Array.ForEach(records, writer.Write);
         scene.detector.GetStream().Write(packet.ToArray());
         SpinWait.SpinUntil(() => scene.server.raymanager.queue_head >= head + records.Length / 8, 5000);
+        // Time for any record beyond those sent to show up.
         Thread.Sleep(100);
         return scene.server.raymanager.queue_head - head;
     }
