@@ -226,14 +226,11 @@ public class ObjectManager : MonoBehaviour
             // A vehicle expires 3 seconds after its last detection refresh from any camera.
             if(curr_time - entry.Value.GetComponent<cube_move>().life_time > 3){                                                
                 for(int ii=0;ii<camera_object_dict.Length;ii++){
-                    foreach (KeyValuePair<int, GameObject> entry2 in camera_object_dict[ii])
+                    // A copy is enumerated, so every detector id mapped to this vehicle is removed.
+                    foreach (KeyValuePair<int, GameObject> entry2 in new List<KeyValuePair<int, GameObject>>(camera_object_dict[ii]))
                     {
                         if(entry.Value == entry2.Value){
-                            // Removes only the first detector id mapped to this vehicle per
-                            // camera; the break is needed because the inner dictionary is being
-                            // enumerated.
                             camera_object_dict[ii].Remove(entry2.Key);
-                            break;
                         }
                     }
                 }

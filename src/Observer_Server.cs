@@ -27,6 +27,7 @@ public struct ison_t
 public class Observer_Server : MonoBehaviour
 {
     Thread thread;
+    TcpListener image_listener;
 
     //패킷 수신 포트 번호
     public int portnumber = 1234;
@@ -51,7 +52,7 @@ public class Observer_Server : MonoBehaviour
 
     /// <summary>
     /// Acts as a client to port 9999 and sends a greeting first. The listener on portnumber is
-    /// started but never accepted on.
+    /// started but never accepted on; it is stopped when the loop ends.
     /// </summary>
     void Run(){
         var listener = new TcpListener(IPAddress.Parse("127.0.0.1"), portnumber);
@@ -76,9 +77,11 @@ public class Observer_Server : MonoBehaviour
 
                     stream.Write(data, 0, data.Length);
                     int bytesread = 0;
+                    int held = 0;
                     //패킷 수신 대기 및 처리
-                    while (runflag&&(bytesread = stream.Read(bytes)) > 0)
+                    while (runflag&&(bytesread = stream.Read(bytes, held, bytes.Length - held)) > 0)
                     {
+                        bytesread += held;
                         if(bytesread >= 36){
                             if(updata_o_signal_object){
                                 updata_o_signal_object_state = 1;
@@ -95,11 +98,18 @@ public class Observer_Server : MonoBehaviour
                         }
 
                         // Packet layout: an int count, then 32-byte records of eight little-endian
-                        // ints. Example: 68 bytes read gives (68 - 4) / 32 = 2 records at most.
-                        if(bytesread >= 32){
-                            int count = BitConverter.ToInt32(bytes, 0);
-                            int gap = 4;
+                        // ints. One read may hold several packets; the bytes of an unfinished one
+                        // are kept at the front of bytes for the next read. A count that bytes can't
+                        // hold is cut to the records read. Example: 68 bytes hold 2 records at most.
+                        int start = 0;
+                        while(bytesread - start >= 4){
+                            int count = BitConverter.ToInt32(bytes, start);
+                            int gap = start + 4;
                             int available = (bytesread - gap) / 32;
+                            if(count > available && count <= (bytes.Length - 4) / 32){
+                                break;
+                            }
+                            start = (count < 0 || count > available) ? bytesread : gap + count * 32;
                             if(count > available){
                                 count = available;
                             }
@@ -131,19 +141,22 @@ public class Observer_Server : MonoBehaviour
                                 }
                             }
                         }
+                        held = bytesread - start;
+                        Buffer.BlockCopy(bytes, start, bytes, 0, held);
                     }
                     //패킷 수신 대기 및 처리 끝
                     stream.Close();
                     client.Close();
                 }
             }
-            catch (SocketException e)
+            catch (Exception e) when (e is SocketException || e is System.IO.IOException)
             {
                 if(client != null){
                     client.Close();
                 }
             }
         }
+        listener.Stop();
     }
 
     /// <summary>
@@ -152,6 +165,7 @@ public class Observer_Server : MonoBehaviour
     /// </summary>
     void ImageRun(){
         var listener = new TcpListener(IPAddress.Parse("127.0.0.1"), 1235);
+        image_listener = listener;
         listener.Start();
         while (runflag)
         {
@@ -163,12 +177,24 @@ public class Observer_Server : MonoBehaviour
                 updata_v_signal_object_state = 0;
             }
             
-            client = listener.AcceptTcpClient();
+            try{
+                // Quit stops the listener, which ends a wait here.
+                client = listener.AcceptTcpClient();
+            }
+            catch(Exception ex){
+                continue;
+            }
             stream = client.GetStream();
             stream.WriteTimeout = 1000;
 
             Byte[] data = new Byte[1024];
-            if(stream.Read(data) > 0){                
+            int readcount = 0;
+            try{
+                readcount = stream.Read(data);
+            }
+            catch(Exception ex){
+            }
+            if(readcount > 0){                
                 if(updata_v_signal_object){
                     updata_v_signal_object_state = 1;
                 }  
@@ -194,7 +220,8 @@ public class Observer_Server : MonoBehaviour
     }
 
     /// <summary>
-    /// Both threads go into one field, so only the second thread is kept for Abort at quit.
+    /// Both threads go into one field, so only the second thread is kept for Abort at quit; the
+    /// image thread ends when quit stops its listener.
     /// </summary>
     void Start(){
         main_camera_rt = main_camera.targetTexture;
@@ -230,6 +257,7 @@ public class Observer_Server : MonoBehaviour
     void OnApplicationQuit(){
         if(thread != null){
             runflag = false;
+            image_listener?.Stop();
             thread.Abort();
         }
     }

@@ -67,12 +67,14 @@ public class Ray_manger : MonoBehaviour
                     Vector3 tp = new Vector3(0f,0f,0f);
                     bool hit_road = false;
                     bool hit_car = false;
+                    float road_distance = float.MaxValue;
                     Ray ray = cam.ViewportPointToRay(new Vector3(ray_x, ray_y, 0.0f));
                     RaycastHit[] hits = Physics.RaycastAll(ray);                
                     foreach(var hit in hits){
-                        // If several ROAD colliders are hit, the last one in RaycastAll order
-                        // wins; that order is not by distance.
-                        if(hit.collider.tag == "ROAD"){
+                        // If several ROAD colliders are hit, the nearest one wins; RaycastAll
+                        // order is not by distance.
+                        if(hit.collider.tag == "ROAD" && hit.distance < road_distance){
+                            road_distance = hit.distance;
                             tp = hit.point;
                             Debug.DrawLine(ray.origin, hit.point, UnityEngine.Color.green);
                             hit_road = true;

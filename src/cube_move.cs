@@ -149,9 +149,9 @@ public class cube_move : MonoBehaviour
             Vector3 targetPos = detection_info[camera_state].target_position;
             Vector3 curPos = transform.position;
             float sec = 0.033f;
-            if(updata_count[camera_state] >= 1){
-                // Detection timestamps are in ms. Equal times give sec 0, which makes the velocity
-                // infinite or NaN.
+            if(updata_count[camera_state] >= 2 && detection_info[camera_state].time != pre_detection_info[camera_state].time){
+                // Detection timestamps are in ms. The default step stands until the camera has a
+                // detection before this one, and when both carry the same time.
                 sec = (float)(detection_info[camera_state].time - pre_detection_info[camera_state].time)/ 1000.0f;
             }
             targetPos.y = ground_height;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -8,13 +9,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's whole scene with one Observer_Server, which keeps 127.0.0.1:1234 bound for the
-/// rest of the process. The test plays the detector on 127.0.0.1:9999.
+/// The player's whole scene with one Observer_Server. The test plays the detector on 127.0.0.1:9999.
 /// </summary>
 public class ServerScene : IDisposable
 {
     public readonly Observer_Server server;
-    public readonly TcpClient detector;
+    public TcpClient detector;
 
     public ServerScene()
     {
@@ -27,12 +27,12 @@ public class ServerScene : IDisposable
         listener.Stop();
     }
 
-    /// <summary>Both of the server's loops see runflag false once their sockets wake them.</summary>
+    /// <summary>Quit stops the video listener at once; the detector loop ends when its socket closes.</summary>
     public void Dispose()
     {
         Engine.Quit();
         detector.Close();
-        new TcpClient("127.0.0.1", 1235).Close();
+        Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 1235));
         Engine.Clear();
     }
 }
@@ -46,17 +46,27 @@ public class ServerTests : IClassFixture<ServerScene>
         this.scene = scene;
     }
 
-    /// <summary>Sends one packet: a count, then eight ints a record.</summary>
-    uint Send(int count, params int[] records)
+    /// <summary>One packet: a count, then eight ints a record.</summary>
+    static byte[] Packet(int count, params int[] records)
     {
-        uint head = scene.server.raymanager.queue_head;
         MemoryStream packet = new MemoryStream();
         BinaryWriter writer = new BinaryWriter(packet);
         writer.Write(count);
         Array.ForEach(records, writer.Write);
-        scene.detector.GetStream().Write(packet.ToArray());
-        SpinWait.SpinUntil(() => scene.server.raymanager.queue_head >= head + records.Length / 8, 5000);
-        // Time for any record beyond those sent to show up.
+        return packet.ToArray();
+    }
+
+    /// <summary>Writes the parts 100 ms apart, so each comes in a read of its own, and counts the new records.</summary>
+    uint Send(int expected, params byte[][] parts)
+    {
+        uint head = scene.server.raymanager.queue_head;
+        foreach (byte[] part in parts)
+        {
+            scene.detector.GetStream().Write(part);
+            Thread.Sleep(100);
+        }
+        SpinWait.SpinUntil(() => scene.server.raymanager.queue_head >= head + expected, 5000);
+        // Time for any record beyond those expected to show up.
         Thread.Sleep(100);
         return scene.server.raymanager.queue_head - head;
     }
@@ -70,7 +80,7 @@ public class ServerTests : IClassFixture<ServerScene>
 
         Ray_manger rays = scene.server.raymanager;
         uint head = rays.queue_head;
-        Assert.Equal(2u, Send(2, 7, 185, 279, 150, 60, 1033, 1, 0, 12, 12, 270, 140, 50, 1066, 2, 1));
+        Assert.Equal(2u, Send(2, Packet(2, 7, 185, 279, 150, 60, 1033, 1, 0, 12, 12, 270, 140, 50, 1066, 2, 1)));
         ison_t first = rays.queue_buffer[head];
         ison_t second = rays.queue_buffer[head + 1];
         Assert.Equal(new[] { 7, 185, 279, 150, 60, 1033, 1, 0 }, new[] { first.id, first.posx, first.posy, first.posw, first.posh, first.time, first.cls, first.camera });
@@ -82,14 +92,32 @@ public class ServerTests : IClassFixture<ServerScene>
     }
 
     [Fact]
-    public void A_packet_count_is_cut_to_the_records_it_holds()
+    public void Packets_are_taken_whole_however_the_reads_cut_them()
     {
-        Assert.Equal(1u, Send(3, 7, 185, 279, 150, 60, 1033, 1, 0));
+        byte[] one = Packet(1, 7, 185, 279, 150, 60, 1033, 1, 0);
+        byte[] two = Packet(2, 7, 190, 279, 150, 60, 1066, 1, 0, 12, 12, 270, 140, 50, 1066, 2, 1);
+        Assert.Equal(3u, Send(3, one.Concat(two).ToArray()));
+        Assert.Equal(2u, Send(2, two[..20], two[20..]));
+        Assert.Equal(12, scene.server.raymanager.queue_buffer[scene.server.raymanager.queue_head - 1].id);
+        // A count beyond what the read buffer can hold is cut to the records read.
+        Assert.Equal(1u, Send(1, Packet(40, 7, 185, 279, 150, 60, 1033, 1, 0)));
     }
 
     [Fact]
-    public void The_video_client_gets_whole_frames()
+    public void A_detector_that_resets_the_link_is_dialled_again()
     {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 9999);
+        listener.Start();
+        scene.detector.Client.Close(0);
+        scene.detector = listener.AcceptTcpClient();
+        listener.Stop();
+        Assert.Equal(1u, Send(1, Packet(1, 7, 185, 279, 150, 60, 1033, 1, 0)));
+    }
+
+    [Fact]
+    public void The_video_client_gets_whole_frames_after_a_client_that_reset()
+    {
+        new TcpClient("127.0.0.1", 1235).Client.Close(0);
         using TcpClient client = new TcpClient("127.0.0.1", 1235);
         NetworkStream stream = client.GetStream();
         stream.ReadTimeout = 5000;

@@ -102,10 +102,12 @@ public class VehicleTests
     {
         Detect(7, 185, 0, times: 6);
         GameObject vehicle = Spawned();
-        // Its Start, a frame after the spawn, takes the time again.
-        Engine.Frame(0.033f);
+        // A second id on the same camera joins it; its Start, a frame after the spawn, takes the
+        // time again.
+        Detect(8, 185, 0, times: 6);
+        Assert.Equal(vehicle, objects.camera_object_dict[0][8]);
         Engine.Frame(1.0f);
-        Engine.Frame(1.9f);
+        Engine.Frame(1.7f);
         Assert.Single(objects.total_object_dict);
         Engine.Frame(0.2f);
         Assert.Empty(objects.total_object_dict);
@@ -127,5 +129,9 @@ public class VehicleTests
         }
         Assert.InRange(vehicle.position.x - start, 1.0f, 27.75f);
         Assert.Equal(5.0f, vehicle.position.z, 1);
+        // A detection with the time of the one before keeps the default step.
+        time -= 33;
+        Detect(7, 700, 0);
+        Assert.InRange(vehicle.position.x, start, start + 27.75f);
     }
 }

@@ -20,6 +20,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
+        public float distance;
         public Collider collider;
     }
 
@@ -62,7 +63,7 @@ namespace UnityEngine
                 {
                     if (component is BoxCollider box && box.Raycast(ray, out float distance))
                     {
-                        hits.Add(new RaycastHit { point = ray.origin + ray.direction * distance, collider = box });
+                        hits.Add(new RaycastHit { point = ray.origin + ray.direction * distance, distance = distance, collider = box });
                     }
                 }
             }
