@@ -193,6 +193,7 @@ public class Observer_Server : MonoBehaviour
                 readcount = stream.Read(data);
             }
             catch(Exception ex){
+                // A client that resets before its first message is closed like one that sent none.
             }
             if(readcount > 0){                
                 if(updata_v_signal_object){
