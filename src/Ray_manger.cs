@@ -45,8 +45,7 @@ public class Ray_manger : MonoBehaviour
             }
             Camera cam = camera_list[camera];
             if(cam != null){
-                // Uses the camera's pitch, not a field of view.
-                float fov = cam.transform.rotation.eulerAngles.x;
+                float pitch = cam.transform.rotation.eulerAngles.x;
                 float ray_x = 0.0f;
                 float ray_y = 0.0f;
                 // Boxes are assumed to be in 800x448 detector pixels, with y down.
@@ -58,7 +57,7 @@ public class Ray_manger : MonoBehaviour
                 // Example: y 200, h 40 gives bot 220. At 30 degrees pitch, adjY = 220 - 20*0.866 =
                 // 202.7 and ray_y = (448 - 202.7)/448 = 0.548.
                 float bot = y + info.posh/2;
-                float adjY = bot + (y - bot) * Mathf.Cos(fov * Mathf.Deg2Rad); 
+                float adjY = bot + (y - bot) * Mathf.Cos(pitch * Mathf.Deg2Rad); 
                 ray_x = (float)(x) / (float)width;
                 ray_y = (float)((float)height - adjY) / (float)height;
                 

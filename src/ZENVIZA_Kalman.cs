@@ -12,12 +12,12 @@ public class ZENVIZA_Kalman
     /// Resolved against the built player's data folder, so it loads only in a build laid out this
     /// way.
     /// </summary>
-    private const string path1 = "ISON_3D_PRO_Data/Plugins/libtestunityccc.so";
+    private const string plugin_path = "ISON_3D_PRO_Data/Plugins/libtestunityccc.so";
     private float[] data = new float[64];
 
-    [DllImport(path1)]
+    [DllImport(plugin_path)]
     private static extern void Kalmaninit(float pos_x, float pos_y, float R_gain, float P_gain, float dt, float[] parameter);
-    [DllImport(path1)]
+    [DllImport(plugin_path)]
     private static extern void kalmanfilter(float pos_x, float pos_y, float dt, float[] out_pos_x, float[] out_pos_y, float[] parameter);
 
 
