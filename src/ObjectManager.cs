@@ -59,7 +59,6 @@ public class ObjectManager : MonoBehaviour
     /// band, and seeds its tracker with this first detection.
     /// </summary>
     GameObject CreateObject(ison_t ison_info, Vector3 rot){
-        int objid = ison_info.id;
         int objclass = ison_info.cls;
         Vector3 targetpos = ison_info.target_position;
         Quaternion targetrot = Quaternion.Euler(rot.x, rot.y, rot.z);
@@ -122,7 +121,6 @@ public class ObjectManager : MonoBehaviour
     /// </summary>
     public void DetectObject(ison_t ison_info, bool is_find){
         int objid = ison_info.id;
-        int time = ison_info.time;
         int camera = ison_info.camera; 
         int cls = ison_info.cls;
         Vector3 targetpos = ison_info.target_position;

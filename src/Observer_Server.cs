@@ -171,7 +171,6 @@ public class Observer_Server : MonoBehaviour
         {
             TcpClient client = null;
             NetworkStream stream = null;
-            Byte[] bytes = new Byte[1024];
 
             if(updata_v_signal_object){
                 updata_v_signal_object_state = 0;
@@ -181,7 +180,7 @@ public class Observer_Server : MonoBehaviour
                 // Quit stops the listener, which ends a wait here.
                 client = listener.AcceptTcpClient();
             }
-            catch(Exception ex){
+            catch(Exception){
                 continue;
             }
             stream = client.GetStream();
@@ -192,7 +191,7 @@ public class Observer_Server : MonoBehaviour
             try{
                 readcount = stream.Read(data);
             }
-            catch(Exception ex){
+            catch(Exception){
                 // A client that resets before its first message is closed like one that sent none.
             }
             if(readcount > 0){                
@@ -206,7 +205,7 @@ public class Observer_Server : MonoBehaviour
                             // reads whichever array reference is current.
                             stream.Write(image_buff, 0, image_buff.Length);     
                         }       
-                        catch(Exception ex){
+                        catch(Exception){
                             break;
                         }      
                     }
@@ -269,7 +268,7 @@ public class Observer_Server : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if(updata_signal_object != false){
+        if(updata_signal_object){
             if(updata_signal_object_state == 0){
                 updata_signal_object.transform.position = new Vector3(0.0f,-1.5f,19.0f);
             }
@@ -277,7 +276,7 @@ public class Observer_Server : MonoBehaviour
                 updata_signal_object.transform.position = new Vector3(0.0f,1.5f,19.0f);
             }
         }
-        if(updata_v_signal_object != false){
+        if(updata_v_signal_object){
             if(updata_v_signal_object_state == 0){
                 updata_v_signal_object.transform.position = new Vector3(2.0f,-1.5f,19.0f);
             }
@@ -285,7 +284,7 @@ public class Observer_Server : MonoBehaviour
                 updata_v_signal_object.transform.position = new Vector3(2.0f,1.5f,19.0f);
             }
         }
-        if(updata_o_signal_object != false){
+        if(updata_o_signal_object){
             if(updata_o_signal_object_state == 0){
                 updata_o_signal_object.transform.position = new Vector3(4.0f,-1.5f,19.0f);
             }

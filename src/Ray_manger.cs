@@ -53,13 +53,12 @@ public class Ray_manger : MonoBehaviour
                 uint height = 448;
                 float x = info.posx;
                 float y = info.posy;
-                float w = info.posw;
                 // Example: y 200, h 40 gives bot 220. At 30 degrees pitch, adjY = 220 - 20*0.866 =
                 // 202.7 and ray_y = (448 - 202.7)/448 = 0.548.
                 float bot = y + info.posh/2;
                 float adjY = bot + (y - bot) * Mathf.Cos(pitch * Mathf.Deg2Rad); 
-                ray_x = (float)(x) / (float)width;
-                ray_y = (float)((float)height - adjY) / (float)height;
+                ray_x = x / width;
+                ray_y = (height - adjY) / height;
                 
                 // Boxes under 10 pixels wide or high are ignored.
                 if(!(info.posh < 10 || info.posw < 10)){

@@ -86,9 +86,7 @@ public class cube_move : MonoBehaviour
 
     void Start()
     {        
-        int para_num = 0;
-        para_num = Camera_objs.Length;
-        for(int ii = 0;ii<para_num;ii++){           
+        for(int ii = 0;ii<Camera_objs.Length;ii++){           
             // Cameras are found by the names Camera1, Camera2, and so on; a missing one leaves
             // null and throws in Update.
             Camera_objs[ii] = GameObject.Find("Camera"+(ii+1).ToString());
@@ -96,7 +94,6 @@ public class cube_move : MonoBehaviour
         target_pos = transform.position;
         previous_pos = transform.position;
         life_time = Time.time;
-        previous_target_pos = new Vector3(0.0f,0.0f,0.0f);
         previous_target_pos = transform.position; 
         target_pos_array = new Vector3[5];
         obj_forward = new Vector3(0.0f,0.0f,0.0f); 
@@ -152,7 +149,7 @@ public class cube_move : MonoBehaviour
             if(updata_count[camera_state] >= 2 && detection_info[camera_state].time != pre_detection_info[camera_state].time){
                 // Detection timestamps are in ms. The default step stands until the camera has a
                 // detection before this one, and when both carry the same time.
-                sec = (float)(detection_info[camera_state].time - pre_detection_info[camera_state].time)/ 1000.0f;
+                sec = (detection_info[camera_state].time - pre_detection_info[camera_state].time)/ 1000.0f;
             }
             targetPos.y = ground_height;
             curPos.y = ground_height;
@@ -175,8 +172,7 @@ public class cube_move : MonoBehaviour
         pp.y = ground_height;
 
  //ZENVIZA_Kalman
-        Vector2 kalman_filtered;
-        kalman_filtered = kalman.Filter(pp.x , pp.z , Time.deltaTime);
+        Vector2 kalman_filtered = kalman.Filter(pp.x , pp.z , Time.deltaTime);
 
         pp.x = kalman_filtered.x;
         pp.z = kalman_filtered.y;
